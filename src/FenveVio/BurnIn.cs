@@ -300,10 +300,10 @@ namespace FenveVio
                 LogFile("BurnSerialNumberFailCover start ========================");
 
                 // The batch file gets the burn tool, the firmware image, the config and the serial
-                // tool as four quoted file names placed back to back with no spaces between them.
+                // tool as four quoted file names separated by spaces.
                 // The names are relative, so they resolve against the batch file's directory,
                 // which is its working directory.
-                oProcess = CreateProcess(batFile, "\"" + oExeFile2.Name + "\"" + "\"" + oBurnBin.Name + "\"" + "\"" + oConfigFile.Name + "\"" + "\"" + oExeFile.Name + "\"");
+                oProcess = CreateProcess(batFile, "\"" + oExeFile2.Name + "\"" + " \"" + oBurnBin.Name + "\"" + " \"" + oConfigFile.Name + "\"" + " \"" + oExeFile.Name + "\"");
                 if (oProcess == null)
                 {
                     throw new Exception("Null process.");
