@@ -88,6 +88,7 @@ namespace FenveVio
                 {
                     throw new Exception("Null process.");
                 }
+                oProcess.BeginOutputReadLine();
 
                 double nFileLength = oExecuteProgram.Length;
                 bool bIsGetFileSuccess = false;
@@ -212,6 +213,19 @@ namespace FenveVio
                     {
                         throw new Exception("GC573 burn failed, because there is no device.");
                     }
+                    else
+                    {
+                        // Any other status counts as an unchanged value, against the same
+                        // stall limit.
+                        nDefaultTimes2--;
+                        if (nDefaultTimes2 == 0)
+                        {
+                            LogFile("Current =>[Tiemout] Failed to get new persent value! (unknown status)");
+                            nResult = BurnInState.eBurning;
+                            break;
+                        }
+                        Thread.Sleep(500);
+                    }
                 }
             }
             catch (Exception oExp)
@@ -308,6 +322,7 @@ namespace FenveVio
                 {
                     throw new Exception("Null process.");
                 }
+                oProcess.BeginOutputReadLine();
             }
             catch (Exception oExp)
             {
@@ -410,10 +425,9 @@ namespace FenveVio
             LogFile("GetSerialNumber Finished. strSerialNumber : " + strSerialNumber + " =============================");
 
             // Temp.txt caches the last good serial number. A fresh read overwrites it, and an
-            // empty read falls back to it. The cache is only consulted or updated when it already
-            // holds a non-blank value.
+            // empty read falls back to it when it holds a non-blank value.
             string str = "";
-            if(ReadWriteSerilNumber(ref str, false))
+            if(ReadWriteSerilNumber(ref str, false) || !string.IsNullOrWhiteSpace(strSerialNumber))
             {
                 if (string.IsNullOrWhiteSpace(strSerialNumber))
                 {
@@ -650,9 +664,9 @@ namespace FenveVio
         }
 
         /// <summary>
-        /// Standard output is always redirected. A caller that does not drain it, like StartBurn,
-        /// can leave the tool blocked once the pipe buffer fills. When bIsTest is set, nothing is
-        /// started and null is returned, which callers treat as a failure.
+        /// Standard output is always redirected, so each caller reads it: GetSerialNumber line by
+        /// line, StartBurn and BurnSerialNumberFailCover by discarding it. When bIsTest is set,
+        /// nothing is started and null is returned, which callers treat as a failure.
         /// </summary>
         private Process CreateProcess(FileInfo oFileInfo, string strArguments, bool bIsTest = false)
         {

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading.Tasks;
 using PelreNix_ToolNamespace;
 using Xunit;
 
@@ -40,6 +41,8 @@ namespace FenveVio.Tests
         public void StartBurn_WithOneBinName_Succeeds()
         {
             LayBinSource("GC573_FW.bin");
+            // The tool prints the image in hex, more than a pipe holds.
+            File.WriteAllBytes(Path.Combine(BIN_SOURCE, "GC573_FW.bin"), new byte[100000]);
             IBurnMethod oBurnMethod = CreateBurnIn(BIN_SOURCE, "GC573_FW");
 
             Assert.Equal((int)BurnInState.eSuccess, oBurnMethod.StartBurn());
@@ -58,7 +61,7 @@ namespace FenveVio.Tests
         }
 
         [Fact]
-        public void StartBurn_Fails_OnBurnFailMissingFolderOrNoResultFile()
+        public void StartBurn_Fails_OnBurnFailMissingFolderNoResultFileOrUnknownStatus()
         {
             LayBinSource("GC573_FW.bin");
             File.WriteAllText(Path.Combine(BIN_SOURCE, "GC573_FW.bin"), "");
@@ -69,6 +72,12 @@ namespace FenveVio.Tests
             // The serial tool in place of the burn tool runs but writes no Result.ini.
             File.Copy(Path.Combine(BIN_SOURCE, "GC573Serial"), Path.Combine(BIN_SOURCE, "GC573Burn"), true);
             Assert.Equal((int)BurnInState.eBurning, CreateBurnIn(BIN_SOURCE, "GC573_FW").StartBurn());
+
+            File.WriteAllText(Path.Combine(BIN_SOURCE, "GC573Burn"), "#!/bin/bash\ncd \"$(dirname \"$0\")\"\n"
+                + "printf '[GC573]\\nfilename=./Progress.ini\\n' > Result.ini\nprintf '[GC573]\\nProgress=Erasing\\n' > Progress.ini\n");
+            var oBurn = Task.Run(() => CreateBurnIn(BIN_SOURCE, "GC573_FW").StartBurn());
+            Assert.True(oBurn.Wait(30000));
+            Assert.Equal((int)BurnInState.eBurning, oBurn.Result);
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace FenveVio.Tests
             File.WriteAllLines("UVCDevices.txt", new[]
             {
                 DEVICE_A + "|11=0A 01 FF|12=00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 01 02 0A FF",
-                DEVICE_B + "|11=05 07 09",
+                DEVICE_B + "|11=05 07 09|12=00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 03 04 05 06",
             });
         }
 
@@ -42,12 +42,15 @@ namespace FenveVio.Tests
         }
 
         [Fact]
-        public void GetUpdateVersion_GivesBytes22To25OfUnit12()
+        public void GetUpdateVersion_GivesBytes22To25OfUnit12OfEachDeviceOnce()
         {
             var oUVCExtension = new UVCExtensionMethod();
+            string strDisplayName;
             oUVCExtension.Init();
+            oUVCExtension.Init();
+            oUVCExtension.GetDisplayName(out strDisplayName);
 
-            Assert.Equal("1.2.10.255", oUVCExtension.GetUpdateVersion());
+            Assert.Equal("1.2.10.255,3.4.5.6", oUVCExtension.GetUpdateVersion());
         }
 
         [Fact]

@@ -11,8 +11,7 @@ namespace PelreNix.UVCExtension
     {
         private CUVCDeviceControl UVCDeviceControl = new CUVCDeviceControl();
         /// <summary>
-        /// Init and GetDisplayName both add to this list without clearing it, so repeated calls
-        /// list a device again and later loops handle it once per entry.
+        /// Init lists the devices afresh, and GetDisplayName adds the first one unless it is listed.
         /// </summary>
         List<string> strDeviceList = new List<string>();
 
@@ -22,6 +21,7 @@ namespace PelreNix.UVCExtension
             {
                 int nCount = 0;
                 UVCDeviceControl.GetDeviceCount(ref nCount);
+                strDeviceList.Clear();
                 for (int i = 0; i < nCount; ++i)
                 {
                     StringBuilder pStrDisplayName = new StringBuilder(1024);
@@ -49,7 +49,8 @@ namespace PelreNix.UVCExtension
                     StringBuilder pStrDisplayName = new StringBuilder(1024);
                     if (UVCDeviceControl.GetDeviceDisplayName(i, pStrDisplayName))
                     {
-                        strDeviceList.Add(pStrDisplayName.ToString());
+                        if (!strDeviceList.Contains(pStrDisplayName.ToString()))
+                            strDeviceList.Add(pStrDisplayName.ToString());
                         DisplayName = pStrDisplayName.ToString();
                         break;
                     }
@@ -140,7 +141,8 @@ namespace PelreNix.UVCExtension
 
 
                     int nValue = Convert.ToInt32(parts[22], 16);
-                    strVersion += nValue;
+                    // The versions of several devices are separated by commas.
+                    strVersion += ((strVersion.Length > 0) ? "," : "") + nValue;
 
                     nValue = Convert.ToInt32(parts[23], 16);
                     strVersion += "." + nValue;
