@@ -252,12 +252,12 @@ namespace FenveVio
 
         public int BurnFailCover()
         {
-            return -1;
+            return (int)BurnInState.eNotStart;
         }
 
         public int BurnSerialNumber()
         {
-            return 1;
+            return (int)BurnInState.eSuccess;
         }
 
         public int BurnSerialNumberFailCover()

@@ -1,8 +1,7 @@
 namespace PelreNix_ToolNamespace
 {
     /// <summary>
-    /// The result of a burn step, returned to the host as an int. The values match the plain
-    /// numbers that BurnIn returns: -1 from BurnFailCover and 1 from BurnSerialNumber.
+    /// The result of a burn step, returned to the host as an int.
     /// </summary>
     public enum BurnInState
     {
