@@ -20,8 +20,8 @@ namespace FenveVio
     {
         private double m_nProcessPersent = 0;
         private BurnToolInfo m_DLLInfo = new BurnToolInfo();
-        private IniFile MyIni;
-        private IniFile MyINI_base;
+        private IniFile m_ProgressIni;
+        private IniFile m_ResultIni;
         private BurnTestInfo m_BurnTestInfo = new BurnTestInfo();
 
         [DllImport("DeviceInfoGC573.dll", CallingConvention = CallingConvention.Cdecl)]
@@ -49,9 +49,9 @@ namespace FenveVio
             {
                 // Result.ini is deleted first so that a leftover file from an earlier run cannot
                 // supply a stale progress path before the new burn tool writes its own.
-                string strResutFile = ".\\RESOURCE\\01\\Result.ini";
-                if (File.Exists(strResutFile))
-                    File.Delete(strResutFile);
+                string strResultFile = ".\\RESOURCE\\01\\Result.ini";
+                if (File.Exists(strResultFile))
+                    File.Delete(strResultFile);
 
                 m_nProcessPersent = 0;
 
@@ -93,9 +93,9 @@ namespace FenveVio
                 double nFileLength = oExecuteProgram.Length;
                 bool bIsGetFileSuccess = false;
 
-                MyINI_base = new IniFile(strResutFile);
+                m_ResultIni = new IniFile(strResultFile);
 
-                string strPath = MyINI_base.Read("filename", "GC573");
+                string strPath = m_ResultIni.Read("filename", "GC573");
                 int nCount = 6;
                 // Polls the result file for its "filename" key: up to five reads spaced one second
                 // apart after the first, about five seconds in all, before giving up.
@@ -106,7 +106,7 @@ namespace FenveVio
                         break;
 
                     Thread.Sleep(1000);
-                    strPath = MyINI_base.Read("filename", "GC573");
+                    strPath = m_ResultIni.Read("filename", "GC573");
                 }
 
                 if (strPath.Length == 0)
@@ -120,10 +120,10 @@ namespace FenveVio
                 // Substring(2) drops its first two characters, so "./run.ini" becomes "run.ini". A
                 // value shorter than two characters throws and the burn is reported as failed.
                 string strResultFileDetail = ".\\RESOURCE\\01\\" + strPath.Substring(2);
-                MyIni = new IniFile(strResultFileDetail);
+                m_ProgressIni = new IniFile(strResultFileDetail);
 
                 int nDefaultTimes = DEFAULT_WAIT_SEC;
-                int nDefaultTimes2 = 20;
+                int nStallTimes = 20;
                 int nOldPersent = -1;
                 while (true)
                 {
@@ -136,7 +136,7 @@ namespace FenveVio
                         break;
                     }
 
-                    string strReadContent = MyIni.Read("Progress", "GC573");
+                    string strReadContent = m_ProgressIni.Read("Progress", "GC573");
 
                     // An empty Progress value counts down the ten-second start wait, one second
                     // per read. Once that runs out the burn is reported as failed, even if
@@ -191,8 +191,8 @@ namespace FenveVio
                         // The loop does not sleep while the value keeps changing.
                         if (nOldPersent == nValuePersent)
                         {
-                            nDefaultTimes2--;
-                            if (nDefaultTimes2 == 0)
+                            nStallTimes--;
+                            if (nStallTimes == 0)
                             {
                                 LogFile("Current =>[Tiemout] Failed to get new persent value! (the same value at 10s)");
                                 nResult = BurnInState.eBurning;
@@ -206,7 +206,7 @@ namespace FenveVio
                         else
                         {
                             nOldPersent = nValuePersent;
-                            nDefaultTimes2 = 100;
+                            nStallTimes = 100;
                         }
                     }
                     else if (strReadContent.Contains("cannot find device"))
@@ -217,8 +217,8 @@ namespace FenveVio
                     {
                         // Any other status counts as an unchanged value, against the same
                         // stall limit.
-                        nDefaultTimes2--;
-                        if (nDefaultTimes2 == 0)
+                        nStallTimes--;
+                        if (nStallTimes == 0)
                         {
                             LogFile("Current =>[Tiemout] Failed to get new persent value! (unknown status)");
                             nResult = BurnInState.eBurning;
@@ -277,14 +277,14 @@ namespace FenveVio
 
                 // Find exe
                 var oFileCollections = Directory.GetFiles(m_DLLInfo.strBinSource);
-                var oExeFiles = from x in oFileCollections where x.ToLower().Contains(m_DLLInfo.strSerialExe.ToLower()) select x;
-                if (oExeFiles.Count() <= 0) throw new Exception("Error: Exe count == 0");
+                var oSerialExeFiles = from x in oFileCollections where x.ToLower().Contains(m_DLLInfo.strSerialExe.ToLower()) select x;
+                if (oSerialExeFiles.Count() <= 0) throw new Exception("Error: Exe count == 0");
 
                 // Find config file
                 var oConfigFiles = from x in oFileCollections where x.ToLower().Contains(m_DLLInfo.strSerialConfig.ToLower()) select x;
                 if (oConfigFiles.Count() <= 0) throw new Exception("Error: ConfigFile count == 0");
 
-                FileInfo oExeFile = GetFileInfo(oExeFiles.First());
+                FileInfo oSerialExeFile = GetFileInfo(oSerialExeFiles.First());
                 FileInfo oConfigFile = GetFileInfo(oConfigFiles.First());
 
                 // Find bat file
@@ -295,8 +295,8 @@ namespace FenveVio
                 FileInfo batFile = GetFileInfo(batFiles.First());
 
                 // Find config file
-                var oBinFileCollections = Directory.GetFiles(m_DLLInfo.strBinSource);
-                var oConfigFile2Files = from x in oBinFileCollections where x.ToLower().Contains(m_DLLInfo.strSerialConfig.ToLower()) select x;
+                var oConfigFileCollections = Directory.GetFiles(m_DLLInfo.strBinSource);
+                var oConfigFile2Files = from x in oConfigFileCollections where x.ToLower().Contains(m_DLLInfo.strSerialConfig.ToLower()) select x;
                 if (oConfigFile2Files.Count() <= 0) throw new Exception("Error: ConfigFile count == 0");
 
                 // fin bin file
@@ -304,11 +304,11 @@ namespace FenveVio
                 if (string.IsNullOrWhiteSpace(strBinFile = GetBinFileNameWithPnpID(m_DLLInfo.strBurnBin))) throw new Exception("Error: Bin count == 0");
 
                 // Find exe
-                var oFileCollections2 = Directory.GetFiles(m_DLLInfo.strBinSource);
-                var oExeFiles2 = from x in oFileCollections2 where x.ToLower().Contains(m_DLLInfo.strBurnExe.ToLower()) select x;
-                if (oExeFiles2.Count() <= 0) throw new Exception("Error: Exe count == 0");
+                var oBurnExeFileCollections = Directory.GetFiles(m_DLLInfo.strBinSource);
+                var oBurnExeFiles = from x in oBurnExeFileCollections where x.ToLower().Contains(m_DLLInfo.strBurnExe.ToLower()) select x;
+                if (oBurnExeFiles.Count() <= 0) throw new Exception("Error: Exe count == 0");
 
-                FileInfo oExeFile2 = GetFileInfo(oExeFiles2.First());
+                FileInfo oBurnExeFile = GetFileInfo(oBurnExeFiles.First());
                 FileInfo oBurnBin = GetFileInfo(strBinFile);
 
                 LogFile("BurnSerialNumberFailCover start ========================");
@@ -317,7 +317,7 @@ namespace FenveVio
                 // tool as four quoted file names separated by spaces.
                 // The names are relative, so they resolve against the batch file's directory,
                 // which is its working directory.
-                oProcess = CreateProcess(batFile, "\"" + oExeFile2.Name + "\"" + " \"" + oBurnBin.Name + "\"" + " \"" + oConfigFile.Name + "\"" + " \"" + oExeFile.Name + "\"");
+                oProcess = CreateProcess(batFile, "\"" + oBurnExeFile.Name + "\"" + " \"" + oBurnBin.Name + "\"" + " \"" + oConfigFile.Name + "\"" + " \"" + oSerialExeFile.Name + "\"");
                 if (oProcess == null)
                 {
                     throw new Exception("Null process.");
@@ -503,12 +503,12 @@ namespace FenveVio
             }
 
             bool bIsRunning = true;
-            bool bResut = false;
-            bResut = IsDeviceRunning(ref bIsRunning, 1);
+            bool bResult = false;
+            bResult = IsDeviceRunning(ref bIsRunning, 1);
 
             // A busy device takes priority over the version read: "DeviceBusy" is returned only
             // when the running check itself succeeded and reported running.
-            if (bResut)
+            if (bResult)
             {
                 if (bIsRunning)
                 {
@@ -556,26 +556,26 @@ namespace FenveVio
                                 // one '-' after it. For "fw_vid_1234-5678" the '_' count is wrong,
                                 // so it is skipped. For "fw_1234-5678" the match string is
                                 // "1234&pid_5678".
-                                var strSplit1 = fileName.Split('_');
-                                if (strSplit1 == null || strSplit1.Count() != 2 || strSplit1[1] == null) continue;
+                                var strNameParts = fileName.Split('_');
+                                if (strNameParts == null || strNameParts.Count() != 2 || strNameParts[1] == null) continue;
 
-                                var strSplit2 = strSplit1[1].Split('-');
-                                if (strSplit2 == null || strSplit2.Count() != 2 || strSplit2[0] == null || strSplit2[1] == null) continue;
+                                var strIdParts = strNameParts[1].Split('-');
+                                if (strIdParts == null || strIdParts.Count() != 2 || strIdParts[0] == null || strIdParts[1] == null) continue;
 
-                                var strItem = strSplit2[0] + "&pid_" + strSplit2[1];
+                                var strItem = strIdParts[0] + "&pid_" + strIdParts[1];
 
                                 // The match is case-insensitive. Strings of five characters or
                                 // fewer are ignored so that very short fragments cannot match.
                                 if (!string.IsNullOrWhiteSpace(strItem) && strItem.Length > 5 && strDisplayName.ToLower().Contains(strItem.ToLower()))
                                 {
                                     var oFileCollections = Directory.GetFiles(m_DLLInfo.strBinSource);
-                                    var oExeFiles = from x in oFileCollections where x.ToLower().Contains(fileName.ToLower()) select x;
-                                    if (oExeFiles == null) continue;
+                                    var oBinFiles = from x in oFileCollections where x.ToLower().Contains(fileName.ToLower()) select x;
+                                    if (oBinFiles == null) continue;
 
                                     // The first file in the directory whose name contains the
                                     // whole entry is used. If none matches, the result is null and
                                     // the loop still stops.
-                                    strBinFile = oExeFiles.FirstOrDefault();
+                                    strBinFile = oBinFiles.FirstOrDefault();
                                     LogFile("GetBinFileNameWithPnpID : Found device Path [" + ((strBinFile == null) ? "" : strBinFile) + "]");
                                     break;
                                 }
@@ -815,19 +815,19 @@ namespace FenveVio
         /// Only the first line of Temp.txt is read. A read succeeds only for a non-blank value,
         /// while a write always replaces the whole file.
         /// </summary>
-        private Boolean ReadWriteSerilNumber(ref string strSerialNumber, bool bIsWirte)
+        private Boolean ReadWriteSerilNumber(ref string strSerialNumber, bool bIsWrite)
         {
             bool bIsSuccess = false;
             string strPath = "Temp.txt";
             try
             {
-                if (bIsWirte)
+                if (bIsWrite)
                 {
                     using (var swWrite = new StreamWriter(strPath))
                     {
                         swWrite.WriteLine(strSerialNumber); 
                         bIsSuccess = true;
-                        LogFile("ReadWriteSerilNumber (" + ((bIsWirte) ? "Write": "Read") + ") strSerialNumber=> " + strSerialNumber);
+                        LogFile("ReadWriteSerilNumber (" + ((bIsWrite) ? "Write": "Read") + ") strSerialNumber=> " + strSerialNumber);
                     }
                 }
                 else
@@ -839,14 +839,14 @@ namespace FenveVio
                             string str = swRead.ReadLine();
                             strSerialNumber = str;
                             bIsSuccess = !string.IsNullOrWhiteSpace(strSerialNumber);
-                            LogFile("ReadWriteSerilNumber (" + ((bIsWirte) ? "Write" : "Read") + ") strSerialNumber=> " + strSerialNumber);
+                            LogFile("ReadWriteSerilNumber (" + ((bIsWrite) ? "Write" : "Read") + ") strSerialNumber=> " + strSerialNumber);
                         }
                     }
                 }
             }
-            catch (Exception oEXep)
+            catch (Exception oExp)
             {
-                LogFile("ReadWriteSerilNumber (" + ((bIsWirte) ? "Write" : "Read") + ") occur error, " + oEXep.Message);
+                LogFile("ReadWriteSerilNumber (" + ((bIsWrite) ? "Write" : "Read") + ") occur error, " + oExp.Message);
                 bIsSuccess = false;
             }
             return bIsSuccess;
