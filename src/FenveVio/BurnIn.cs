@@ -90,9 +90,6 @@ namespace FenveVio
                 }
                 oProcess.BeginOutputReadLine();
 
-                double nFileLength = oExecuteProgram.Length;
-                bool bIsGetFileSuccess = false;
-
                 m_ResultIni = new IniFile(strResultFile);
 
                 string strPath = m_ResultIni.Read("filename", "GC573");
@@ -115,7 +112,6 @@ namespace FenveVio
                     throw new Exception("Null process.");
                 }
 
-                bIsGetFileSuccess = true;
                 // Result.ini holds the path of the live progress file relative to RESOURCE\01;
                 // Substring(2) drops its first two characters, so "./run.ini" becomes "run.ini". A
                 // value shorter than two characters throws and the burn is reported as failed.
@@ -503,8 +499,7 @@ namespace FenveVio
             }
 
             bool bIsRunning = true;
-            bool bResult = false;
-            bResult = IsDeviceRunning(ref bIsRunning, 1);
+            bool bResult = IsDeviceRunning(ref bIsRunning, 1);
 
             // A busy device takes priority over the version read: "DeviceBusy" is returned only
             // when the running check itself succeeded and reported running.
@@ -580,9 +575,8 @@ namespace FenveVio
                                     break;
                                 }
                             }
-                            catch (Exception oExp)
+                            catch (Exception)
                             {
-                                var oError = oExp;
                             }
                         }
                     }
@@ -836,8 +830,7 @@ namespace FenveVio
                     {
                         using (var swRead = new StreamReader(strPath))
                         {
-                            string str = swRead.ReadLine();
-                            strSerialNumber = str;
+                            strSerialNumber = swRead.ReadLine();
                             bIsSuccess = !string.IsNullOrWhiteSpace(strSerialNumber);
                             LogFile("ReadWriteSerilNumber (" + ((bIsWrite) ? "Write" : "Read") + ") strSerialNumber=> " + strSerialNumber);
                         }

@@ -196,7 +196,7 @@ namespace PelreNix.UVCExtension
                 UVCDeviceControl.GetExtensionUnit(strTmp, nExtensionID, Data, ref DataCount);
                 for (int i = 0; i < DataCount; ++i)
                 {
-                    string Value = Convert.ToInt32(Data[i]).ToString("X");
+                    string Value = Data[i].ToString("X");
                     if (!string.IsNullOrWhiteSpace(strExtension))
                     {
                         strExtension = string.Format("{0} {1}", strExtension, Value);
